@@ -73,8 +73,7 @@ namespace Caches.DataCaches
         /// </summary>
         public static AbstractCache<T> getCache(CacheStyles style)
         {
-            // setStyle always replaces the shared instance, so any entries held by the previous
-            // handle are no longer reachable through it.
+            // setStyle keeps the shared instance while the style stays the same.
             setStyle(style);
             return handle;
         }
@@ -96,9 +95,8 @@ namespace Caches.DataCaches
                 {
                     handle = new HardDiskCache<T>();
                 }
+                return;
             }
-            // This runs whether or not the style changed, so even calling it again with the
-            // current style starts a fresh instance.
             createCache(style);
             _style = style;
         }
