@@ -125,25 +125,29 @@ namespace Caches.DataCaches
         public virtual bool exitInBuffer(DateTime dateTime)
         {
 
-            // This returns true when there is no entry, or when the entry is null. It returns
-            // false only for an entry that is dirty or older than fifteen minutes.
+            // This returns false when there is no entry, or when the entry is dirty or older
+            // than fifteen minutes. A null entry counts as fresh.
             string cname = getCacheName(dateTime);
             States states = null;
             //BUFFER 存在
-            if (fileMap.TryGetValue(cname, out states))
+            lock (fileMap)
             {
-                if (states != null)
+                if (fileMap.TryGetValue(cname, out states))
                 {
-                    // For example, an entry stamped at 10:00 counts as expired from just after
-                    // 10:15.
-                    if (states.Dirty == true || states.Time.AddMinutes(timedirty) < DateTime.Now)
-                    {                                      // dirty == true 过期了
-                        return false;
+                    if (states != null)
+                    {
+                        // For example, an entry stamped at 10:00 counts as expired from just after
+                        // 10:15.
+                        if (states.Dirty == true || states.Time.AddMinutes(timedirty) < DateTime.Now)
+                        {                                      // dirty == true 过期了
+                            return false;
+                        }
                     }
+                                                               // 如果找到并且没过期  继续
+                    return true;
                 }
-                                                           // 如果找到并且没过期  继续
             }
-            return true;
+            return false;
         }
 
 
@@ -198,11 +202,14 @@ namespace Caches.DataCaches
             string cname = getCacheName(date);
             // The old entry is dropped rather than updated, so a dirty flag is cleared and the
             // timestamp is reset to now.
-            if (fileMap.ContainsKey(cname))
+            lock (fileMap)
             {
-                fileMap.Remove(cname);
+                if (fileMap.ContainsKey(cname))
+                {
+                    fileMap.Remove(cname);
+                }
+                fileMap.Add(cname, new States(cname, DateTime.Now));
             }
-            fileMap.Add(cname, new States(cname, DateTime.Now));
         }
 
 
@@ -219,11 +226,17 @@ namespace Caches.DataCaches
             // then throws.
             InsertToFilemap(date);
             Stream file1 = File.Open(cname, FileMode.Create);
-            DataContractSerializer bin = new DataContractSerializer(typeof(List<T>));
-            // The serializer is built for List<T>, so any IList<T> is copied into one first. A
-            // null list is written as a null value.
-            bin.WriteObject(file1, list == null ? null : new List<T>(list));
-            file1.Close();
+            try
+            {
+                DataContractSerializer bin = new DataContractSerializer(typeof(List<T>));
+                // The serializer is built for List<T>, so any IList<T> is copied into one first. A
+                // null list is written as a null value.
+                bin.WriteObject(file1, list == null ? null : new List<T>(list));
+            }
+            finally
+            {
+                file1.Close();
+            }
         
         }
 
@@ -241,10 +254,16 @@ namespace Caches.DataCaches
                 // A missing file and any read or deserialize failure both give null to the caller.
                 if (!File.Exists(cname)) return null;
                 Stream file1 = File.Open(cname, FileMode.Open);
-                DataContractSerializer bin = new DataContractSerializer(typeof(List<T>));
-                IList<T> list = (IList<T>)bin.ReadObject(file1);
-                file1.Close();
-                return list;
+                try
+                {
+                    DataContractSerializer bin = new DataContractSerializer(typeof(List<T>));
+                    IList<T> list = (IList<T>)bin.ReadObject(file1);
+                    return list;
+                }
+                finally
+                {
+                    file1.Close();
+                }
             }
             catch {
                 return null;
@@ -256,22 +275,25 @@ namespace Caches.DataCaches
         public virtual void setDirty(DateTime dateTime)
         {
             string cname = getCacheName(dateTime);
-            if (!fileMap.ContainsKey(cname))
+            lock (fileMap)
             {
-            }
-            else
-            {
-                States states = null;
-                if (!fileMap.TryGetValue(cname, out states))
+                if (!fileMap.ContainsKey(cname))
                 {
-                    return;
                 }
-                // States is a class, so the flag is already set on the stored object; the entry is
-                // then removed and re-added under the same key with that same object.
-                states.Dirty = true;
-                fileMap.Remove(cname);
-                fileMap.Add(cname, states);
+                else
+                {
+                    States states = null;
+                    if (!fileMap.TryGetValue(cname, out states))
+                    {
+                        return;
+                    }
+                    // States is a class, so the flag is already set on the stored object; the entry is
+                    // then removed and re-added under the same key with that same object.
+                    states.Dirty = true;
+                    fileMap.Remove(cname);
+                    fileMap.Add(cname, states);
 
+                }
             }
         }
         #endregion setDirty

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Caches.DataCaches;
 using Xunit;
 
@@ -50,6 +51,11 @@ namespace Caches.Tests
             cache.Save(list, day);
             Assert.Equal(list, cache.Load(day.AddHours(10)));
             Assert.Empty(cache.Load(day.AddDays(1)));
+            // Callers on several threads save to the one shared cache at once.
+            Task.WaitAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
+            {
+                for (int i = 0; i < 5000; i++) cache.Save(list, day);
+            }, TaskCreationOptions.LongRunning)).ToArray());
             cache.clearCache(day);
         }
 
@@ -125,6 +131,9 @@ namespace Caches.Tests
         public void ExitCacheNeedsTheFileAndAnEntryThatIsNotDirty()
         {
             DateTime day = new DateTime(2026, 4, 3);
+            Assert.False(cache.exitCache(day));
+            // A file left by an earlier run has no entry, so its age is unknown.
+            File.WriteAllText(FileName(day), "");
             Assert.False(cache.exitCache(day));
             cache.Save(new List<DiskItem> { new DiskItem { Name = "a" } }, day);
             Assert.True(cache.exitCache(day.AddHours(23)));
