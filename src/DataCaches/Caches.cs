@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using System.Collections;
-using System.CodeDom.Compiler;
 using Caches.CacheStates;
 
 
@@ -60,7 +58,6 @@ namespace Caches.DataCaches
         {
             // The day is formatted as dd-MM-yyyy, so the time of day is ignored and every moment
             // of the same day maps to the same name.
-            TempFileCollection _files = new TempFileCollection();
             string Getpath = @"C:\Temps";
             // The type name goes first so that different T values cached for the same day get
             // distinct names.
