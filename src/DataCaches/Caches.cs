@@ -58,11 +58,10 @@ namespace Caches.DataCaches
         {
             // The day is formatted as dd-MM-yyyy, so the time of day is ignored and every moment
             // of the same day maps to the same name.
-            string Getpath = @"C:\Temps";
+            string path = @"C:\Temps";
             // The type name goes first so that different T values cached for the same day get
             // distinct names.
-            string cname = Getpath + "\\" + typeof(T).Name + dateTime.ToString("dd-MM-yyyy") + ".PKNKTemp";
-            return cname;
+            return path + "\\" + typeof(T).Name + dateTime.ToString("dd-MM-yyyy") + ".PKNKTemp";
         }
 
         /// <summary>
@@ -222,17 +221,17 @@ namespace Caches.DataCaches
             // The timestamp is recorded before the file is written, so it is set even if the write
             // then throws.
             InsertToFilemap(date);
-            Stream file1 = File.Open(cname, FileMode.Create);
+            Stream file = File.Open(cname, FileMode.Create);
             try
             {
-                DataContractSerializer bin = new DataContractSerializer(typeof(List<T>));
+                DataContractSerializer serializer = new DataContractSerializer(typeof(List<T>));
                 // The serializer is built for List<T>, so any IList<T> is copied into one first. A
                 // null list is written as a null value.
-                bin.WriteObject(file1, list == null ? null : new List<T>(list));
+                serializer.WriteObject(file, list == null ? null : new List<T>(list));
             }
             finally
             {
-                file1.Close();
+                file.Close();
             }
         
         }
@@ -250,16 +249,15 @@ namespace Caches.DataCaches
                 string cname = getCacheName(date);
                 // A missing file and any read or deserialize failure both give null to the caller.
                 if (!File.Exists(cname)) return null;
-                Stream file1 = File.Open(cname, FileMode.Open);
+                Stream file = File.Open(cname, FileMode.Open);
                 try
                 {
-                    DataContractSerializer bin = new DataContractSerializer(typeof(List<T>));
-                    IList<T> list = (IList<T>)bin.ReadObject(file1);
-                    return list;
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(List<T>));
+                    return (IList<T>)serializer.ReadObject(file);
                 }
                 finally
                 {
-                    file1.Close();
+                    file.Close();
                 }
             }
             catch {
@@ -381,7 +379,6 @@ namespace Caches.DataCaches
                 {
                     return new List<T>();
                 }
-                list = null;
                 if (buffer.TryGetValue(cname, out list))
                 {
                     return list;
