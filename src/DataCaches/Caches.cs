@@ -272,10 +272,7 @@ namespace Caches.DataCaches
             string cname = getCacheName(dateTime);
             lock (fileMap)
             {
-                if (!fileMap.ContainsKey(cname))
-                {
-                }
-                else
+                if (fileMap.ContainsKey(cname))
                 {
                     States states = null;
                     if (!fileMap.TryGetValue(cname, out states))
